@@ -27,7 +27,7 @@ namespace iAutoArtwork
 			uint FileSystemNameSize);
 		//---------------------------------------------------------------
 
-		private	static			string			baseURL = "https://www.quabevex.example/dbConn/{0}.aspx?";
+		private	static			string			baseURL = Environment.GetEnvironmentVariable("IAUTOARTWORK_BASEURL") ?? "https://www.quabevex.example/dbConn/{0}.aspx?";
 		private	static			string			_machineIdentifier;
 		private	static			string			_machineIdentifierII;
 		private	static			string			_machineIdentifierIII;
@@ -46,7 +46,11 @@ namespace iAutoArtwork
 		public globals(){
 
 			string	driveLetter = Environment.SystemDirectory;
+			try{
 				driveLetter = driveLetter.Substring(0,1);
+			}catch(Exception){
+				//ignore
+			}
 
 			string volSerial = GetVolumeSerial(driveLetter);
 				
@@ -71,6 +75,7 @@ namespace iAutoArtwork
 			uint VolFlags		= 0;
 			StringBuilder FSName = new StringBuilder(256); // File System Name
 			strDriveLetter		+= ":\\";
+			try{
 			long Ret = GetVolumeInformation(
 				strDriveLetter,
 				VoluemLabel,
@@ -80,6 +85,9 @@ namespace iAutoArtwork
 				ref VolFlags,
 				FSName,
 				(uint)FSName.Capacity);
+			}catch(Exception){
+				//ignore
+			}
 
 			return Convert.ToString(serNum);
 		}
