@@ -326,6 +326,8 @@ namespace iAutoArtwork {
                 } catch (Exception exception1) {
                     MessageBox.Show("Invalid authentication information: " + exception1.Message);
                 }
+                // With neither box ticked, Retry simply tries the connection again.
+                if (!checkBox_useProxy.Checked && !checkBox_authentication.Checked) DialogResult = DialogResult.OK;
             } catch (Exception exception2) {
                 MessageBox.Show("Invalid address or port: " + exception2.Message);
             }

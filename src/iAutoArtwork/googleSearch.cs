@@ -543,7 +543,7 @@ namespace iAutoArtwork
                             // rank by 2; attempt 7, for example, gives -14. The fetcher's image
                             // (1000) and the track's own artwork (50) therefore always sort above
                             // web results before duplicates are counted.
-                            image.priority -= (2 * smartSearchAttempt);
+                            image.priority = -(2 * smartSearchAttempt);
                             image.hash = imageProcessing.getHash(downloadedBitmap);
                             image._albumInfo = _albumInfo;
 

@@ -1984,12 +1984,12 @@ namespace iAutoArtwork
 					listView_trackDisplay.Items[i].EnsureVisible();
 					if (listView_trackDisplay.Items[i].Tag != null)
 					{
-						iCom.ImageDeleteCompleted += new iCom.ImageDeleteCompletedCallback(iCom_ImageDeleteCompleted);
 						this.Cursor = Cursors.WaitCursor;
 
-						iCom.LibraryInfo totalInfo = (iCom.LibraryInfo)listView_sources.Items[i].Tag;
+						iCom.LibraryInfo totalInfo = (iCom.LibraryInfo)listView_sources.SelectedItems[0].Tag;
 						iTunesLib.iTunesApp iTunes = new iTunesLib.iTunesAppClass();
-                        for (int x = 1; x < iTunes.Sources[totalInfo.libIndex].Playlists[totalInfo.playlistIndex].Tracks[i+1].Artwork.Count; x++)
+                        // Deletes from the last artwork down, so each index is still valid when reached.
+                        for (int x = iTunes.Sources[totalInfo.libIndex].Playlists[totalInfo.playlistIndex].Tracks[i+1].Artwork.Count; x >= 1; x--)
                         {
                             iTunes.Sources[totalInfo.libIndex].Playlists[totalInfo.playlistIndex].Tracks[i + 1].Artwork[x].Delete();
                         }
@@ -1998,6 +1998,7 @@ namespace iAutoArtwork
 					}
 				}
 				_isDeletingAll = false;
+				this.Cursor = Cursors.Default;
             }
 		}
 

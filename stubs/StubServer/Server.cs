@@ -1,9 +1,10 @@
 // Small replacement for two servers that can't be had here, in one HTTP server on this machine:
 // - the vendor's web service (pages /dbConn/PAGE.aspx?j.t.a.0=..&j.t.a.1=..). It stands in for a
 //   licence server, so it always refuses: getMode answers demo ("0"), checkDemoCount and
-//   activateByEmail "0", isLocked "0". The rest does its work on files in the service folder:
-//   machines.txt (machine ids and e-mails it was sent), uses.txt (the use count), support.txt (the
-//   support messages) and release.txt (the latest version: VERSION, URL and TEXT, tab separated).
+//   activateByEmail "0". The rest does its work on files in the service folder: machines.txt
+//   (machine ids and e-mails it was sent), locked.txt (locked machine ids; isLocked is "0" for any
+//   other), uses.txt (the use count), support.txt (the support messages) and release.txt (the
+//   latest version: VERSION, URL and TEXT, tab separated).
 // - the web image search that googleSearch asks through plain http (routed here with http_proxy):
 //   the connection check on any "/", the result page on "/images?...&q=QUERY" listing the images of
 //   the web folder whose names hold every word of the query, and those images on "/img/NAME".
@@ -99,8 +100,10 @@ namespace StubServer {
                 case "getMode":
                 case "checkDemoCount":
                 case "activateByEmail":
-                case "isLocked":
                     return "0";
+                case "isLocked":
+                    string locked = Path.Combine(serviceFolder, "locked.txt");
+                    return File.Exists(locked) && Array.IndexOf(File.ReadAllLines(locked), args[0]) >= 0 ? "1" : "0";
                 case "authenticateNewMachineID":
                     foreach (string id in args) {
                         if (emailOf(id) == null) {
