@@ -175,7 +175,7 @@ namespace StubServer {
                     height = image.Height;
                 }
                 long size = (new FileInfo(file).Length + 1023) / 1024;
-                string link = "http://" + url.Authority + "/img/" + Uri.EscapeDataString(Path.GetFileName(file));
+                string link = "http://" + url.Host + "/img/" + Uri.EscapeDataString(Path.GetFileName(file));
                 results.Append(results.Length == 0 ? "[" : ",[");
                 results.AppendFormat("\"\",\"\",\"\",\"{0}\",\"\",\"\",\"\",\"\",\"\",\"{1} x {2} pixels - {3}k\",\"\"]", link, width, height, size);
             }

@@ -272,7 +272,7 @@ namespace iAutoArtwork.Tests {
         public string[] Rows(ListView list, int column = 0) {
             string[] rows = new string[list.Items.Count];
             for (int i = 0; i < rows.Length; i++) {
-                rows[i] = list.Items[i].SubItems[column].Text;
+                rows[i] = column < list.Items[i].SubItems.Count ? list.Items[i].SubItems[column].Text : "";
             }
             return rows;
         }

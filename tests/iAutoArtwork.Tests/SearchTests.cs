@@ -1,0 +1,155 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace iAutoArtwork.Tests {
+    /// <summary>
+    /// The art search for a selected track, the custom search, and images dropped on the results.
+    /// </summary>
+    public class SearchTests {
+        private static MainWindow bySong() {
+            MainWindow w = new MainWindow();
+            Ui.Get<RadioButton>(w.Form, "radioButton_BySong").Checked = true;
+            w.WaitForTracks();
+            return w;
+        }
+
+        [Fact]
+        public void ArtSearchListsOwnArtworkFetcherCoverAndWebResultsRankedAndNumbered() {
+            using (MainWindow w = bySong()) {
+                w.SelectTrack("Morning Tide");
+
+                string[] sources = w.Rows(w.Images, 1);
+                string[] sizes = w.Rows(w.Images, 2);
+                Assert.Equal("MITETOR Smart Search", sources[0]);
+                Assert.Equal("100 x 100", sizes[0]);
+                Assert.Equal("iTunes Track Artwork #1", sources[1]);
+                Assert.Equal("120 x 120", sizes[1]);
+                Assert.Equal(11, sources.Length);
+                Assert.All(sources.Skip(2), s => Assert.Equal("images.google.com", s));
+                // The same cover found at 200 and 400 pixels counts as copies, and the widest copy
+                // comes first of the web results.
+                Assert.Equal("400 x 400", sizes[2]);
+                // Not square enough, whatever its file size.
+                Assert.DoesNotContain("300 x 100", sizes);
+                Assert.Equal(Enumerable.Range(1, 11).Select(i => i.ToString()), w.Rows(w.Images));
+                Assert.True(w.Images.Items[0].Selected);
+                Assert.NotNull(Ui.Get<Panel>(w.Form, "panel_Picture").BackgroundImage);
+                Assert.Contains("Status: Searching for Art-> Harbour Lights, The Lanterns", w.StatusText);
+            }
+        }
+
+        [Fact]
+        public void TheFileSizeLimitFromThePreferencesDropsLargerImagesOnlyWhileItIsOn() {
+            using (MainWindow w = bySong()) {
+                globals._prefsSet_FileSize(1);
+                w.SelectTrack("Morning Tide");
+                Assert.DoesNotContain("400 x 400", w.Rows(w.Images, 2));
+
+                globals._prefsSet_LimitFileSize(false);
+                w.SelectTrack("Low Water");
+                Assert.Contains("400 x 400", w.Rows(w.Images, 2));
+                Assert.DoesNotContain("300 x 100", w.Rows(w.Images, 2));
+            }
+        }
+
+        [Theory]
+        [InlineData("Gold Rush")]        // "Greatest Hits Disc 1": the disc is stripped
+        [InlineData("Open Road Theme")]  // a soundtrack
+        [InlineData("Paper Moon")]       // "Paper Moon (Remastered)": the parenthesis is stripped
+        [InlineData("Night Shift")]      // "Copper Kings/Ava Stone": the first of several artists
+        public void LooserQueriesFindCoversTheFullNamesMiss(string track) {
+            using (MainWindow w = bySong()) {
+                w.SelectTrack(track);
+                Assert.Equal("160 x 160", w.Rows(w.Images, 2)[0]);
+                Assert.Equal("images.google.com", w.Rows(w.Images, 1)[0]);
+            }
+        }
+
+        [Fact]
+        public void SearchSaysWhenNothingCanBeFound() {
+            using (MainWindow w = bySong()) {
+                w.SelectTrack("Quiet Room");
+                Assert.Equal(new[] { "No images found." }, w.Rows(w.Images, 1));
+
+                w.SelectTrack("Lost Song");
+                Assert.Equal(new[] { "The track 'Lost Song' is not linked properly within iTunes (Source cannot be found)" }, w.Rows(w.Images, 1));
+
+                Ui.Get<CheckBox>(w.Form, "_useItunesForSelections").Checked = true;
+                w.WaitForTracks();
+                w.SelectTrack("Episode 1");
+                Assert.Equal(new[] { "Podcast detected, no image search available." }, w.Rows(w.Images, 1));
+
+                TestEnv.StopServer();
+                try {
+                    w.SelectTrack("Low Water");
+                    Assert.Equal(new[] { "Internet connection NOT available!", "No images found." }, w.Rows(w.Images, 1));
+                    Assert.Contains("Status: Internet connection not available.", w.StatusText);
+                } finally {
+                    TestEnv.StartServer();
+                }
+            }
+        }
+
+        [Fact]
+        public void CustomSearchTakesTypedWordsOrAPastedAddress() {
+            using (MainWindow w = bySong()) {
+                w.SelectTrack("Quiet Room");
+                Ui.Click(w.Form, "button_customSearch_Click");
+                Assert.True(Ui.Get<Panel>(w.Form, "panel1_customSearch").Visible);
+                Ui.Get<TextBox>(w.Form, "textBox_customSearch").Text = "Copper Kings Night Shift";
+                Ui.Click(w.Form, "button_customSearchStart_Click");
+                w.WaitForSearch();
+                Assert.Equal("160 x 160", w.Rows(w.Images, 2)[0]);
+                Assert.False(Ui.Get<Panel>(w.Form, "panel1_customSearch").Visible);
+
+                Ui.Click(w.Form, "button_customSearch_Click");
+                Ui.Get<TextBox>(w.Form, "textBox_customSearch").Text = "http://images.google.com/images?q=Summer+Road+Soundtrack";
+                Ui.Click(w.Form, "button_customSearchStart_Click");
+                w.WaitForSearch();
+                Assert.Equal("160 x 160", w.Rows(w.Images, 2)[0]);
+                Assert.Equal("Summer Road Soundtrack", ((NodeInfo)w.Tracks.SelectedItems[0].Tag)._customSearch.Split('=')[1].Replace('+', ' '));
+            }
+        }
+
+        [Fact]
+        public void ImageColumnClicksSortByRankBothWays() {
+            using (MainWindow w = bySong()) {
+                w.SelectTrack("Gold Rush");
+                Ui.Call(w.Form, "listView_imageDisplay_ColumnClick", w.Images, new ColumnClickEventArgs(0));
+                Assert.Equal(new[] { "4", "3", "2", "1" }, w.Rows(w.Images));
+                Ui.Call(w.Form, "listView_imageDisplay_ColumnClick", w.Images, new ColumnClickEventArgs(0));
+                Assert.Equal(new[] { "1", "2", "3", "4" }, w.Rows(w.Images));
+            }
+        }
+
+        [Fact]
+        public void ImageFilesAndHttpImageLinksCanBeDroppedOnTheResults() {
+            using (MainWindow w = bySong()) {
+                w.SelectTrack("Quiet Room");
+                string file = Path.Combine(TestEnv.Work, "web", "Queen.png");
+                File.Copy(Path.Combine(TestEnv.Work, "web", "Summer Road Soundtrack.png"), file, true);
+
+                DragEventArgs enter = drag(new DataObject(DataFormats.FileDrop, new[] { file }));
+                Ui.Call(w.Form, "listView_imageDisplay_DragEnter", w.Images, enter);
+                Assert.Equal(DragDropEffects.Link, enter.Effect);
+                DragEventArgs notImage = drag(new DataObject(DataFormats.FileDrop, new[] { TestEnv.Library }));
+                Ui.Call(w.Form, "listView_imageDisplay_DragEnter", w.Images, notImage);
+                Assert.Equal(DragDropEffects.None, notImage.Effect);
+
+                Ui.Call(w.Form, "listView_imageDisplay_DragDrop", w.Images, drag(new DataObject(DataFormats.FileDrop, new[] { file })));
+                Ui.Call(w.Form, "listView_imageDisplay_DragDrop", w.Images, drag(new DataObject(DataFormats.Text, "http://images.google.com/img/Copper%20Kings%20Night%20Shift.png")));
+                Assert.Equal(new[] { "No images found.", "User Dropped Image", "User Dropped Image" }, w.Rows(w.Images, 1));
+                Assert.Equal("160 X 160", w.Rows(w.Images, 2)[2]);
+                Assert.Equal(9999, ((googleSearch.iImage)w.Images.Items[2].Tag).priority);
+            }
+        }
+
+        private static DragEventArgs drag(IDataObject data) {
+            return new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+        }
+    }
+}
