@@ -184,17 +184,19 @@ namespace iAutoArtwork.Tests {
 
     /// <summary>
     /// Answers the program's modal dialogs as a user would, from another thread, and records the
-    /// text of each. The answer is a DialogResult for the dialog's text, or an action done on the
-    /// dialog's own thread (null: close it as it is).
+    /// text of each. The answer is an action done on the dialog's own thread (null: close it as it
+    /// is). With mainWindowToo the main window is answered as well, as start-up opens it.
     /// </summary>
     public class Dialogs : IDisposable {
         public readonly List<string> Seen = new List<string>();
         private readonly Func<Form, string, Action> answer;
         private readonly HashSet<Form> busy = new HashSet<Form>();
         private readonly System.Threading.Timer timer;
+        private readonly bool mainWindowToo;
 
-        public Dialogs(Func<Form, string, Action> answer) {
+        public Dialogs(Func<Form, string, Action> answer, bool mainWindowToo = false) {
             this.answer = answer;
+            this.mainWindowToo = mainWindowToo;
             timer = new System.Threading.Timer(tick, null, 100, 100);
         }
 
@@ -219,7 +221,7 @@ namespace iAutoArtwork.Tests {
                 return;
             }
             foreach (Form form in forms) {
-                if (form == null || !form.Visible || !(form.Modal || form is iAutoArtwork_Art_Search)) {
+                if (form == null || !form.Visible || !(form.Modal || (mainWindowToo && form is iAutoArtwork_Art_Search))) {
                     continue;
                 }
                 lock (busy) {
