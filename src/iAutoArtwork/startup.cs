@@ -183,8 +183,8 @@ namespace iAutoArtwork {
         if (itunes_loaded && !license_error_show) Application.Run(diag);
       } catch (Exception e) {
         try {
-          ss_diag.Hide();
-          ss_diag.Close();
+          ss_diag.Invoke(new MethodInvoker(ss_diag.Hide));
+          ss_diag.Invoke(new MethodInvoker(ss_diag.Close));
         } catch {}
 
         // Only these two exact messages are reported as a connection problem; all others show full

@@ -39,17 +39,13 @@ namespace StubServer {
             listener.BeginGetContext(onRequest, null);
         }
 
-        public void Stop() {
-            listener.Close();
-        }
-
         private void onRequest(IAsyncResult result) {
             HttpListenerContext context;
             try {
                 context = listener.EndGetContext(result);
                 listener.BeginGetContext(onRequest, null);
             } catch (Exception) {
-                return; // stopped
+                return;
             }
             int status = 200;
             byte[] body;

@@ -10,6 +10,10 @@ namespace iAutoArtwork.Tests {
     /// The art search for a selected track, the custom search, and images dropped on the results.
     /// </summary>
     public class SearchTests {
+        public SearchTests() {
+            TestEnv.Ensure();
+        }
+
         private static MainWindow bySong() {
             MainWindow w = new MainWindow();
             Ui.Get<RadioButton>(w.Form, "radioButton_BySong").Checked = true;
@@ -83,13 +87,15 @@ namespace iAutoArtwork.Tests {
                 w.SelectTrack("Episode 1");
                 Assert.Equal(new[] { "Podcast detected, no image search available." }, w.Rows(w.Images, 1));
 
-                TestEnv.StopServer();
+                // The network is down: the search can't reach the proxy.
+                System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
+                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("127.0.0.1", TestEnv.ClosedPort);
                 try {
                     w.SelectTrack("Low Water");
                     Assert.Equal(new[] { "Internet connection NOT available!", "No images found." }, w.Rows(w.Images, 1));
                     Assert.Contains("Status: Internet connection not available.", w.StatusText);
                 } finally {
-                    TestEnv.StartServer();
+                    System.Net.WebRequest.DefaultWebProxy = proxy;
                 }
             }
         }

@@ -16,8 +16,14 @@ namespace iAutoArtwork.Tests {
     /// </summary>
     public static class TestEnv {
         public static readonly string Root, Work, Service, Library, Registry, BrowserLog;
-        public static readonly int Port;
-        private static StubServer.Server server;
+        public static readonly int Port, ClosedPort;
+
+        /// <summary>
+        /// Each test class calls this from its constructor: Mono may set up globals, whose
+        /// settings come from the environment, as soon as it compiles a test that names it.
+        /// </summary>
+        public static void Ensure() {
+        }
 
         static TestEnv() {
             Root = AppDomain.CurrentDomain.BaseDirectory;
@@ -31,11 +37,9 @@ namespace iAutoArtwork.Tests {
             BrowserLog = Path.Combine(Work, "browser.log");
             Copy(Path.Combine(Root, "stubs", "sample"), Work);
 
-            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            StartServer();
+            Port = freePort();
+            ClosedPort = freePort();
+            new StubServer.Server(Port, Service, Path.Combine(Work, "web"));
 
             Environment.SetEnvironmentVariable("ITUNES_LIBRARY", Library);
             Environment.SetEnvironmentVariable("ALBUMART_COVERS", Path.Combine(Work, "covers"));
@@ -45,10 +49,25 @@ namespace iAutoArtwork.Tests {
             Environment.SetEnvironmentVariable("BROWSER_LOG", BrowserLog);
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
 
-            // As startup.Main does before anything else.
-            new QuabeVex.registry(Application.ProductName);
+            startProgram();
+        }
+
+        /// <summary>
+        /// As startup.Main does before anything else, with the product name the program has. Kept
+        /// apart so that Mono meets globals only once the environment is set.
+        /// </summary>
+        private static void startProgram() {
+            new QuabeVex.registry("iAutoArtwork");
             new globals();
             iCom.init();
+        }
+
+        private static int freePort() {
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public static void Copy(string from, string to) {
@@ -85,12 +104,20 @@ namespace iAutoArtwork.Tests {
             globals._DownloadTimeout = 20;
         }
 
-        public static void StartServer() {
-            server = new StubServer.Server(Port, Service, Path.Combine(Work, "web"));
+        /// <summary>
+        /// Runs the action while the vendor service can't be reached.
+        /// </summary>
+        public static void WithoutService(Action action) {
+            Ui.Set(typeof(globals), "baseURL", "http://127.0.0.1:" + ClosedPort + "/dbConn/{0}.aspx?");
+            try {
+                action();
+            } finally {
+                ConnectService();
+            }
         }
 
-        public static void StopServer() {
-            server.Stop();
+        public static void ConnectService() {
+            Ui.Set(typeof(globals), "baseURL", Environment.GetEnvironmentVariable("IAUTOARTWORK_BASEURL"));
         }
 
         /// <summary>
@@ -263,7 +290,7 @@ namespace iAutoArtwork.Tests {
             TestEnv.Reset();
             Form = new iAutoArtwork_Art_Search();
             Form.Show();
-            Ui.WaitFor(() => Tracks.Items.Count > 0 && googleSearch.isDone());
+            WaitForTracks();
         }
 
         public ListView Sources { get { return Ui.Get<ListView>(Form, "listView_sources"); } }

@@ -9,6 +9,10 @@ namespace iAutoArtwork.Tests {
     /// Sources, tracks and the display options of the main window.
     /// </summary>
     public class TrackListTests {
+        public TrackListTests() {
+            TestEnv.Ensure();
+        }
+
         [Fact]
         public void SourcesListPlaylistsAndTheirTracksByAlbumOrBySong() {
             using (MainWindow w = new MainWindow()) {

@@ -12,6 +12,10 @@ namespace iAutoArtwork.Tests {
     /// type in the test.
     /// </summary>
     public class TransferTests {
+        public TransferTests() {
+            TestEnv.Ensure();
+        }
+
         private static MainWindow open(bool bySong) {
             MainWindow w = new MainWindow();
             if (bySong) {
