@@ -286,8 +286,11 @@ namespace iAutoArtwork.Tests {
     public class MainWindow : IDisposable {
         public readonly iAutoArtwork_Art_Search Form;
 
-        public MainWindow() {
+        public MainWindow(Action prepare = null) {
             TestEnv.Reset();
+            if (prepare != null) {
+                prepare();
+            }
             Form = new iAutoArtwork_Art_Search();
             Form.Show();
             WaitForTracks();
