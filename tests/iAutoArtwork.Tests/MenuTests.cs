@@ -173,10 +173,8 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void ExitAsksFirstWhileAnAutomaticSearchRunsThenStopsTheWorkersAndRemovesTheCache() {
-            using (MainWindow w = new MainWindow())
+            using (MainWindow w = new MainWindow().BySong())
             using (Dialogs dialogs = Dialogs.Answer(DialogResult.No)) {
-                Ui.Get<RadioButton>(w.Form, "radioButton_BySong").Checked = true;
-                w.WaitForTracks();
                 w.SelectTrack("Morning Tide");
                 string cache = Application.StartupPath + "\\Cache\\";
                 Assert.True(Directory.Exists(cache));

@@ -14,16 +14,9 @@ namespace iAutoArtwork.Tests {
             TestEnv.Ensure();
         }
 
-        private static MainWindow bySong() {
-            MainWindow w = new MainWindow();
-            Ui.Get<RadioButton>(w.Form, "radioButton_BySong").Checked = true;
-            w.WaitForTracks();
-            return w;
-        }
-
         [Fact]
         public void ArtSearchListsOwnArtworkFetcherCoverAndWebResultsRankedAndNumbered() {
-            using (MainWindow w = bySong()) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack("Morning Tide");
 
                 string[] sources = w.Rows(w.Images, 1);
@@ -48,7 +41,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void TheFileSizeLimitFromThePreferencesDropsLargerImagesOnlyWhileItIsOn() {
-            using (MainWindow w = bySong()) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 globals._prefsSet_FileSize(1);
                 w.SelectTrack("Morning Tide");
                 Assert.DoesNotContain("400 x 400", w.Rows(w.Images, 2));
@@ -66,7 +59,7 @@ namespace iAutoArtwork.Tests {
         [InlineData("Paper Moon")]       // "Paper Moon (Remastered)": the parenthesis is stripped
         [InlineData("Night Shift")]      // "Copper Kings/Ava Stone": the first of several artists
         public void LooserQueriesFindCoversTheFullNamesMiss(string track) {
-            using (MainWindow w = bySong()) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack(track);
                 Assert.Equal("160 x 160", w.Rows(w.Images, 2)[0]);
                 Assert.Equal("images.google.com", w.Rows(w.Images, 1)[0]);
@@ -75,7 +68,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void SearchSaysWhenNothingCanBeFound() {
-            using (MainWindow w = bySong()) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack("Quiet Room");
                 Assert.Equal(new[] { "No images found." }, w.Rows(w.Images, 1));
 
@@ -102,7 +95,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void CustomSearchTakesTypedWordsOrAPastedAddress() {
-            using (MainWindow w = bySong()) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack("Quiet Room");
                 Ui.Click(w.Form, "button_customSearch_Click");
                 Assert.True(Ui.Get<Panel>(w.Form, "panel1_customSearch").Visible);
@@ -123,7 +116,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void ImageColumnClicksSortByRankBothWays() {
-            using (MainWindow w = bySong()) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack("Gold Rush");
                 Ui.Call(w.Form, "listView_imageDisplay_ColumnClick", w.Images, new ColumnClickEventArgs(0));
                 Assert.Equal(new[] { "4", "3", "2", "1" }, w.Rows(w.Images));
@@ -134,7 +127,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void ImageFilesAndHttpImageLinksCanBeDroppedOnTheResults() {
-            using (MainWindow w = bySong()) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack("Quiet Room");
                 string file = Path.Combine(TestEnv.Work, "web", "Queen.png");
                 File.Copy(Path.Combine(TestEnv.Work, "web", "Summer Road Soundtrack.png"), file, true);

@@ -314,6 +314,15 @@ namespace iAutoArtwork.Tests {
         }
 
         /// <summary>
+        /// Lists the tracks by song rather than by album.
+        /// </summary>
+        public MainWindow BySong() {
+            Ui.Get<RadioButton>(Form, "radioButton_BySong").Checked = true;
+            WaitForTracks();
+            return this;
+        }
+
+        /// <summary>
         /// Selects a source and waits until its tracks are listed.
         /// </summary>
         public void SelectSource(string name) {

@@ -38,9 +38,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void ITunesSelectionListsTheSelectedTracksOrSaysNoneAreSelected() {
-            using (MainWindow w = new MainWindow()) {
-                Ui.Get<RadioButton>(w.Form, "radioButton_BySong").Checked = true;
-                w.WaitForTracks();
+            using (MainWindow w = new MainWindow().BySong()) {
                 Ui.Get<CheckBox>(w.Form, "_useItunesForSelections").Checked = true;
                 w.WaitForTracks();
                 Assert.Equal(new[] { "Low Water", "Episode 1" }, w.Rows(w.Tracks));

@@ -16,15 +16,6 @@ namespace iAutoArtwork.Tests {
             TestEnv.Ensure();
         }
 
-        private static MainWindow open(bool bySong) {
-            MainWindow w = new MainWindow();
-            if (bySong) {
-                Ui.Get<RadioButton>(w.Form, "radioButton_BySong").Checked = true;
-                w.WaitForTracks();
-            }
-            return w;
-        }
-
         private static void transfer(MainWindow w) {
             Ui.Click(w.Form, "button_transfer_Click");
             Ui.WaitFor(() => w.Tracks.Enabled);
@@ -38,7 +29,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void TransferPutsTheSelectedImageOnTheTrackAndUpdatesItsThumbnail() {
-            using (MainWindow w = open(true)) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 globals._purchaseType = globals.purchaseType.full;
                 Ui.Get<CheckBox>(w.Form, "checkBox_enableDisplayOptions").Checked = true;
                 w.WaitForTracks();
@@ -60,7 +51,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void AlbumTransferStopsAtTheNextAlbumAndRemovesOldArtWhenThatPreferenceIsOn() {
-            using (MainWindow w = open(false)) {
+            using (MainWindow w = new MainWindow()) {
                 globals._purchaseType = globals.purchaseType.full;
                 globals._prefsSet_DeleteArtIfContains(true);
                 w.SelectTrack("Harbour Lights");
@@ -79,7 +70,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void ATrackThatRefusesTheFileShowsTheFailure() {
-            using (MainWindow w = open(true))
+            using (MainWindow w = new MainWindow().BySong())
             using (Dialogs dialogs = new Dialogs((form, text) => null)) {
                 globals._purchaseType = globals.purchaseType.full;
                 globals._prefsSet_ShowErrorDialog(true);
@@ -96,7 +87,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void ARefusedLicenceTransfersNothingAndSaysWhy() {
-            using (MainWindow w = open(true))
+            using (MainWindow w = new MainWindow().BySong())
             using (Dialogs dialogs = new Dialogs((form, text) => null)) {
                 w.SelectTrack("Low Water");
                 transfer(w);
@@ -112,7 +103,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void DeleteRemovesTheTracksOrTheAlbumsArtworkFromITunes() {
-            using (MainWindow w = open(true)) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack("Morning Tide");
                 w.SelectImage("iTunes Track Artwork #1");
                 Assert.True(Ui.Get<Button>(w.Form, "button_DeleteImage").Visible);
@@ -121,7 +112,7 @@ namespace iAutoArtwork.Tests {
                 Assert.Empty(TestEnv.Artwork("t1"));
                 Assert.DoesNotContain("iTunes Track Artwork #1", w.Rows(w.Images, 1));
             }
-            using (MainWindow w = open(false)) {
+            using (MainWindow w = new MainWindow()) {
                 TestEnv.Copy(Path.Combine(TestEnv.Work, "artwork", "t1"), Path.Combine(TestEnv.Work, "artwork", "t2"));
                 TestEnv.Copy(Path.Combine(TestEnv.Work, "artwork", "t1"), Path.Combine(TestEnv.Work, "artwork", "t3"));
                 w.SelectTrack("Harbour Lights");
@@ -136,7 +127,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void AutomaticSearchTransfersTheTopResultToEachRowWithoutArtwork() {
-            using (MainWindow w = open(false)) {
+            using (MainWindow w = new MainWindow()) {
                 globals._purchaseType = globals.purchaseType.full;
                 Ui.Click(w.Form, "button_autoSearch_Click");
                 Assert.Equal("Stop Automatic Search", Ui.Get<Button>(w.Form, "button_autoSearch").Text);
@@ -158,7 +149,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void StopAbortsTheAutomaticSearch() {
-            using (MainWindow w = open(false)) {
+            using (MainWindow w = new MainWindow()) {
                 globals._purchaseType = globals.purchaseType.full;
                 globals._prefsSet_SearchTracksThatContainArtwork(true);
                 Ui.Click(w.Form, "button_autoSearch_Click");
@@ -175,7 +166,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void CopiedArtworkIsPastedOntoAnotherTrack() {
-            using (MainWindow w = open(true)) {
+            using (MainWindow w = new MainWindow().BySong()) {
                 globals._purchaseType = globals.purchaseType.full;
                 ToolBar toolBar = w.Form.toolBar;
                 w.SelectTrack("Morning Tide");
@@ -194,7 +185,7 @@ namespace iAutoArtwork.Tests {
 
         [Fact]
         public void DeleteAllArtworkEmptiesEveryTrackOfTheSelectedSource() {
-            using (MainWindow w = open(true))
+            using (MainWindow w = new MainWindow().BySong())
             using (Dialogs dialogs = Dialogs.Answer(DialogResult.Yes)) {
                 foreach (string id in new[] { "t2", "t3", "t5" }) {
                     TestEnv.Copy(Path.Combine(TestEnv.Work, "artwork", "t1"), Path.Combine(TestEnv.Work, "artwork", id));
