@@ -30,6 +30,7 @@ namespace iAutoArtwork.Tests {
             while (!File.Exists(Path.Combine(Root, "iAutoArtwork.slnx"))) {
                 Root = Path.GetDirectoryName(Root.TrimEnd('/'));
             }
+            cleanUp();
             Work = Path.Combine(Path.GetTempPath(), "iAutoArtwork-tests-" + Process.GetCurrentProcess().Id);
             Service = Path.Combine(Work, "service");
             Library = Path.Combine(Work, "library.txt");
@@ -50,6 +51,20 @@ namespace iAutoArtwork.Tests {
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
 
             startProgram();
+        }
+
+        /// <summary>
+        /// Removes what earlier runs left: their copies, and the program's temp files. Under Mono
+        /// the program's Cache folder (StartupPath + "\\Cache\\") is a folder of that name, and its
+        /// files are plain names beside it, so removing the folder leaves them.
+        /// </summary>
+        private static void cleanUp() {
+            foreach (string dir in Directory.GetDirectories(Path.GetTempPath(), "iAutoArtwork-tests-*")) {
+                Directory.Delete(dir, true);
+            }
+            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Application.StartupPath), Path.GetFileName(Application.StartupPath) + "\\Cache\\*")) {
+                File.Delete(file);
+            }
         }
 
         /// <summary>
