@@ -539,8 +539,8 @@ namespace iAutoArtwork
                             String[] sourceSplit = lastLink.Split('/');
 
                             image.bmp = new Bitmap(downloadedBitmap);
-                            // A new iImage starts at priority 0, so each fallback step lowers the
-                            // rank by 2; attempt 7, for example, gives -14. The fetcher's image
+                            // Each web result gets its own priority, and each fallback step lowers
+                            // the rank by 2; attempt 7, for example, gives -14. The fetcher's image
                             // (1000) and the track's own artwork (50) therefore always sort above
                             // web results before duplicates are counted.
                             image.priority = -(2 * smartSearchAttempt);
