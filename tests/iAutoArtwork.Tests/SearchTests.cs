@@ -54,15 +54,15 @@ namespace iAutoArtwork.Tests {
         }
 
         [Theory]
-        [InlineData("Gold Rush")]        // "Greatest Hits Disc 1": the disc is stripped
-        [InlineData("Open Road Theme")]  // a soundtrack
-        [InlineData("Paper Moon")]       // "Paper Moon (Remastered)": the parenthesis is stripped
-        [InlineData("Night Shift")]      // "Copper Kings/Ava Stone": the first of several artists
-        public void LooserQueriesFindCoversTheFullNamesMiss(string track) {
+        [InlineData("Gold Rush", "Copper Kings Greatest Hits.png")]     // "Greatest Hits Disc 1": the disc is stripped
+        [InlineData("Open Road Theme", "Summer Road Soundtrack.png")]   // a soundtrack
+        [InlineData("Paper Moon", "Static Bloom Paper Moon.png")]       // "Paper Moon (Remastered)": the parenthesis is stripped
+        [InlineData("Night Shift", "Copper Kings Night Shift.png")]     // "Copper Kings/Ava Stone": the first of several artists
+        public void LooserQueriesFindCoversTheFullNamesMiss(string track, string cover) {
             using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack(track);
-                Assert.Equal("160 x 160", w.Rows(w.Images, 2)[0]);
                 Assert.Equal("images.google.com", w.Rows(w.Images, 1)[0]);
+                w.AssertImageIs(cover, 0);
             }
         }
 
@@ -102,15 +102,14 @@ namespace iAutoArtwork.Tests {
                 Ui.Get<TextBox>(w.Form, "textBox_customSearch").Text = "Copper Kings Night Shift";
                 Ui.Click(w.Form, "button_customSearchStart_Click");
                 w.WaitForSearch();
-                Assert.Equal("160 x 160", w.Rows(w.Images, 2)[0]);
+                w.AssertImageIs("Copper Kings Night Shift.png", 0);
                 Assert.False(Ui.Get<Panel>(w.Form, "panel1_customSearch").Visible);
 
                 Ui.Click(w.Form, "button_customSearch_Click");
                 Ui.Get<TextBox>(w.Form, "textBox_customSearch").Text = "http://images.google.com/images?q=Summer+Road+Soundtrack";
                 Ui.Click(w.Form, "button_customSearchStart_Click");
                 w.WaitForSearch();
-                Assert.Equal("160 x 160", w.Rows(w.Images, 2)[0]);
-                Assert.Equal("Summer Road Soundtrack", ((NodeInfo)w.Tracks.SelectedItems[0].Tag)._customSearch.Split('=')[1].Replace('+', ' '));
+                w.AssertImageIs("Summer Road Soundtrack.png", 0);
             }
         }
 
@@ -129,7 +128,7 @@ namespace iAutoArtwork.Tests {
         public void ImageFilesAndHttpImageLinksCanBeDroppedOnTheResults() {
             using (MainWindow w = new MainWindow().BySong()) {
                 w.SelectTrack("Quiet Room");
-                string file = Path.Combine(TestEnv.Work, "web", "Queen.png");
+                string file = Path.Combine(TestEnv.Work, "dropped.png");
                 File.Copy(Path.Combine(TestEnv.Work, "web", "Summer Road Soundtrack.png"), file, true);
 
                 DragEventArgs enter = drag(new DataObject(DataFormats.FileDrop, new[] { file }));

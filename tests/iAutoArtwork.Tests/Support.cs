@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -370,6 +371,19 @@ namespace iAutoArtwork.Tests {
 
         public void WaitForSearch() {
             Ui.WaitFor(() => googleSearch.isDone() && Images.Items.Count > 0);
+        }
+
+        /// <summary>
+        /// The picture of the image row is the web folder's file of that name.
+        /// </summary>
+        public void AssertImageIs(string webFile, int row) {
+            Bitmap shown = ((googleSearch.iImage)Images.Items[row].Tag).bmp;
+            using (Bitmap file = new Bitmap(Path.Combine(TestEnv.Work, "web", webFile))) {
+                Assert.Equal(file.Size, shown.Size);
+                for (int x = 0; x < file.Width; x += 10) {
+                    Assert.Equal(file.GetPixel(x, x).ToArgb(), shown.GetPixel(x, x).ToArgb());
+                }
+            }
         }
 
         public void SelectImage(string source) {

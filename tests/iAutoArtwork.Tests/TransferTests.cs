@@ -62,7 +62,8 @@ namespace iAutoArtwork.Tests {
                 Assert.Equal(new Size(400, 400), sizeOf(TestEnv.Artwork("t1").Single()));
                 Assert.Equal(new Size(400, 400), sizeOf(TestEnv.Artwork("t2").Single()));
                 Assert.Empty(TestEnv.Artwork("t3"));
-                Assert.Equal(new[] { "MITETOR Smart Search", "iTunes Track Artwork #1" }, w.Rows(w.Images, 1).Take(2).Reverse());
+                // The old artwork's row is gone and the new artwork heads the list.
+                Assert.Equal(new[] { "iTunes Track Artwork #1", "MITETOR Smart Search" }, w.Rows(w.Images, 1).Take(2));
                 Assert.Contains("Status: Transfering Art-> Morning Tide [DONE]", w.StatusText);
                 Assert.Contains("Status: Transfering Art-> Low Water [DONE]", w.StatusText);
             }
