@@ -7,13 +7,13 @@ namespace iAutoArtwork {
     /// Sorts list rows by the text of one column, A to Z.
     /// </summary>
     public class ListViewItemComparerAscending : IComparer {
-        private int col;
+        protected int col;
 
         public ListViewItemComparerAscending(int column) {
             col = column;
         }
 
-        public int Compare(object x, object y) {
+        public virtual int Compare(object x, object y) {
             return String.Compare(((ListViewItem)x).SubItems[col].Text, ((ListViewItem)y).SubItems[col].Text);
         }
     }
@@ -21,15 +21,12 @@ namespace iAutoArtwork {
     /// <summary>
     /// Sorts list rows by the text of one column, Z to A.
     /// </summary>
-    public class ListViewItemComparerDecending : IComparer {
-        private int col;
-
-        public ListViewItemComparerDecending(int column) {
-            col = column;
+    public class ListViewItemComparerDecending : ListViewItemComparerAscending {
+        public ListViewItemComparerDecending(int column) : base(column) {
         }
 
-        public int Compare(object x, object y) {
-            return String.Compare(((ListViewItem)y).SubItems[col].Text, ((ListViewItem)x).SubItems[col].Text);
+        public override int Compare(object x, object y) {
+            return base.Compare(y, x);
         }
     }
 
@@ -37,20 +34,17 @@ namespace iAutoArtwork {
     /// Sorts list rows by one column read as a number, smallest first. Text that is not a number
     /// counts as 0.
     /// </summary>
-    public class ListViewItemComparerAscendingInt : IComparer {
-        private int col;
-
-        public ListViewItemComparerAscendingInt(int column) {
-            col = column;
+    public class ListViewItemComparerAscendingInt : ListViewItemComparerAscending {
+        public ListViewItemComparerAscendingInt(int column) : base(column) {
         }
 
-        public int Compare(object x, object y) {
-            return number((ListViewItem)x, col).CompareTo(number((ListViewItem)y, col));
+        public override int Compare(object x, object y) {
+            return number((ListViewItem)x).CompareTo(number((ListViewItem)y));
         }
 
-        internal static int number(ListViewItem item, int column) {
+        private int number(ListViewItem item) {
             int value;
-            int.TryParse(item.SubItems[column].Text, out value);
+            int.TryParse(item.SubItems[col].Text, out value);
             return value;
         }
     }
@@ -58,15 +52,12 @@ namespace iAutoArtwork {
     /// <summary>
     /// Sorts list rows by one column read as a number, largest first.
     /// </summary>
-    public class ListViewItemComparerDecendingInt : IComparer {
-        private int col;
-
-        public ListViewItemComparerDecendingInt(int column) {
-            col = column;
+    public class ListViewItemComparerDecendingInt : ListViewItemComparerAscendingInt {
+        public ListViewItemComparerDecendingInt(int column) : base(column) {
         }
 
-        public int Compare(object x, object y) {
-            return ListViewItemComparerAscendingInt.number((ListViewItem)y, col).CompareTo(ListViewItemComparerAscendingInt.number((ListViewItem)x, col));
+        public override int Compare(object x, object y) {
+            return base.Compare(y, x);
         }
     }
 }

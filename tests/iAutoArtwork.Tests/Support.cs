@@ -16,7 +16,7 @@ namespace iAutoArtwork.Tests {
     /// machine, and the settings that point the program at them. Made once for the test run.
     /// </summary>
     public static class TestEnv {
-        public static readonly string Root, Work, Service, Library, Registry, BrowserLog;
+        public static readonly string Root, Work, Service, Library, Registry;
         public static readonly int Port, ClosedPort;
 
         /// <summary>
@@ -36,7 +36,6 @@ namespace iAutoArtwork.Tests {
             Service = Path.Combine(Work, "service");
             Library = Path.Combine(Work, "library.txt");
             Registry = Path.Combine(Work, "registry");
-            BrowserLog = Path.Combine(Work, "browser.log");
             Copy(Path.Combine(Root, "stubs", "sample"), Work);
 
             Port = freePort();
@@ -48,7 +47,7 @@ namespace iAutoArtwork.Tests {
             Environment.SetEnvironmentVariable("IAUTOARTWORK_BASEURL", "http://127.0.0.1:" + Port + "/dbConn/{0}.aspx?");
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port + "/");
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry);
-            Environment.SetEnvironmentVariable("BROWSER_LOG", BrowserLog);
+            Environment.SetEnvironmentVariable("BROWSER_LOG", Path.Combine(Work, "browser.log"));
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
 
             startProgram();
