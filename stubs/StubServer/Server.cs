@@ -23,6 +23,7 @@ namespace StubServer {
         private readonly HttpListener listener = new HttpListener();
         private readonly string serviceFolder;
         private readonly string webFolder;
+        private readonly string machines;
 
         public static void Main(string[] args) {
             new Server(int.Parse(args[0]), args[1], args[2]);
@@ -33,6 +34,7 @@ namespace StubServer {
         public Server(int port, string serviceFolder, string webFolder) {
             this.serviceFolder = serviceFolder;
             this.webFolder = webFolder;
+            machines = Path.Combine(serviceFolder, "machines.txt");
             // Any host name: requests routed through http_proxy keep their original host.
             listener.Prefixes.Add("http://*:" + port + "/");
             listener.Start();
@@ -78,8 +80,11 @@ namespace StubServer {
                 return Encoding.UTF8.GetBytes("<html><body>Search</body></html>");
             } else if (path == "/images") {
                 return Encoding.UTF8.GetBytes(searchPage(url, query["q"] ?? string.Empty));
-            } else if (path.StartsWith("/img/") && File.Exists(Path.Combine(webFolder, Path.GetFileName(Uri.UnescapeDataString(path.Substring(5)))))) {
-                return File.ReadAllBytes(Path.Combine(webFolder, Path.GetFileName(Uri.UnescapeDataString(path.Substring(5)))));
+            } else if (path.StartsWith("/img/")) {
+                string image = Path.Combine(webFolder, Path.GetFileName(Uri.UnescapeDataString(path.Substring(5))));
+                if (File.Exists(image)) {
+                    return File.ReadAllBytes(image);
+                }
             }
             status = 404;
             return Encoding.UTF8.GetBytes("Not found");
@@ -89,7 +94,6 @@ namespace StubServer {
         /// The vendor's page, or null for a page it doesn't have.
         /// </summary>
         private string service(string page, string[] args) {
-            string machines = Path.Combine(serviceFolder, "machines.txt");
             switch (page) {
                 case "ping":
                     return "1";
@@ -131,7 +135,6 @@ namespace StubServer {
         /// </summary>
         private string emailOf(string id) {
             string email = null;
-            string machines = Path.Combine(serviceFolder, "machines.txt");
             if (File.Exists(machines)) {
                 foreach (string line in File.ReadAllLines(machines)) {
                     string[] fields = line.Split('\t');
