@@ -18,7 +18,7 @@ namespace QuabeVex{
 		}
 		public static object getValue(string rootKey, string subKey){
 			RegistryKey key = Registry.LocalMachine.OpenSubKey(rootKey, false);
-			if(key==null){key = Registry.LocalMachine.CreateSubKey(rootKey);}
+			if(key==null){return null;}
 			object returnValue = key.GetValue(subKey);
 			key.Close();
 			return returnValue;
@@ -47,7 +47,7 @@ namespace QuabeVex{
 				key.DeleteValue(valueKey);
 			}
 			catch{
-				key.Close();
+				if(key!=null){key.Close();}
 				return false;
 			}
 			key.Close();

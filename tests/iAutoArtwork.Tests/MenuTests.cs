@@ -48,6 +48,14 @@ namespace iAutoArtwork.Tests {
         }
 
         [Fact]
+        public void ASettingUnderAMissingKeyReadsAsNoneWithoutMakingTheKeyAndCannotBeDeleted() {
+            string missing = QuabeVex.registry.getRootPath() + "\\Missing";
+            Assert.Null(QuabeVex.registry.getValue(missing, "proxyAddress"));
+            Assert.Null(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(missing));
+            Assert.False(QuabeVex.registry.deleteValueKey(missing, "proxyAddress"));
+        }
+
+        [Fact]
         public void AboutShowsTheProductAndVersion() {
             using (MainWindow w = new MainWindow())
             using (Dialogs dialogs = new Dialogs((form, text) => null)) {
