@@ -128,6 +128,7 @@ namespace iAutoArtwork
                 ListViewItem _item = new ListViewItem("●");
                 _item.SubItems.Add("iAutoArtwork cannot access track information from iTunes.");
                 _sourceListing.Invoke(new UIadditemToList(additemToList), _sourceListing, _item);
+                _searchThread = null;
                 return null;
             }
 
@@ -205,6 +206,17 @@ namespace iAutoArtwork
             // Clearing the thread field is what isDone checks, so this line must run only after
             // the list has been updated.
             _searchThread = null;
+
+            // When no handler is attached, SearchDone is null and the call throws. The empty catch
+            // turns that into a no-op.
+            try
+            {
+                // Invoke Event Handler (optional)
+                SearchDone();
+            }
+            catch
+            {
+            }
         }
 
         public delegate void SearchDoneCallback();
@@ -238,7 +250,7 @@ namespace iAutoArtwork
                         _sourceListing.ListViewItemSorter = imageNumSorter;
                         // Sorting reorders the rows. If the selection is still the automatic one,
                         // it moves to the new first row, which is the highest-ranked image.
-                        if (_sourceListing.SelectedItems[0] == _computerSelectedItem)
+                        if (_sourceListing.SelectedItems.Count > 0 && _sourceListing.SelectedItems[0] == _computerSelectedItem)
                             _sourceListing.Items[0].Selected = true;
                         _sourceListing.ListViewItemSorter = null;
                     }
@@ -394,21 +406,21 @@ namespace iAutoArtwork
                         if (smartSearchAttempt == 1)
                         {
                             if (_albumInfo._album.Trim() == string.Empty)
-                                search_URL = search_URLbegining + "\"" + _albumInfo._artist + "\" \"" + _albumInfo._track + "\"";
+                                search_URL = search_URLbegining + "\"" + Uri.EscapeDataString(_albumInfo._artist) + "\" \"" + Uri.EscapeDataString(_albumInfo._track) + "\"";
                             else
                                 smartSearchAttempt++;
                         }
                         if (smartSearchAttempt == 2)
                         {
                             if (_albumInfo._artist.Trim() == string.Empty)
-                                search_URL = search_URLbegining + "\"" + _albumInfo._album + "\" \"" + _albumInfo._track + "\"";
+                                search_URL = search_URLbegining + "\"" + Uri.EscapeDataString(_albumInfo._album) + "\" \"" + Uri.EscapeDataString(_albumInfo._track) + "\"";
                             else
                                 smartSearchAttempt++;
                         }
                         if (smartSearchAttempt == 3)
                         {
                             if (_albumInfo._track.Trim() == string.Empty)
-                                search_URL = search_URLbegining + "\"" + _albumInfo._album + "\" \"" + _albumInfo._artist + "\"";
+                                search_URL = search_URLbegining + "\"" + Uri.EscapeDataString(_albumInfo._album) + "\" \"" + Uri.EscapeDataString(_albumInfo._artist) + "\"";
                             else
                                 smartSearchAttempt++;
                         }
@@ -434,19 +446,19 @@ namespace iAutoArtwork
                         if (smartSearchAttempt == 6)
                         {
                             if (_albumInfo._genre.ToLower() == "soundtrack")
-                                search_URL = search_URLbegining + "\"" + _albumInfo._album + "\" Soundtrack ";
+                                search_URL = search_URLbegining + "\"" + Uri.EscapeDataString(_albumInfo._album) + "\" Soundtrack ";
                             else
                                 smartSearchAttempt++;
 
                         }
                         if (smartSearchAttempt == 7)
-                            search_URL = search_URLbegining + "\"" + _albumInfo._album + "\" \"" + _albumInfo._artist + "\"";
+                            search_URL = search_URLbegining + "\"" + Uri.EscapeDataString(_albumInfo._album) + "\" \"" + Uri.EscapeDataString(_albumInfo._artist) + "\"";
                         if (smartSearchAttempt == 8)
-                            search_URL = search_URLbegining + "\"" + _albumInfo._album + "\"";
+                            search_URL = search_URLbegining + "\"" + Uri.EscapeDataString(_albumInfo._album) + "\"";
                         if (smartSearchAttempt == 9)
-                            search_URL = search_URLbegining + _albumInfo._album + " " + _albumInfo._artist;
+                            search_URL = search_URLbegining + Uri.EscapeDataString(_albumInfo._album) + " " + Uri.EscapeDataString(_albumInfo._artist);
                         if (smartSearchAttempt == 10)
-                            search_URL = search_URLbegining + _albumInfo._album;
+                            search_URL = search_URLbegining + Uri.EscapeDataString(_albumInfo._album);
                     }
                     else
                     {
@@ -459,7 +471,7 @@ namespace iAutoArtwork
                         if (_albumInfo._customSearch.StartsWith("http"))
                             search_URL = _albumInfo._customSearch;
                         else
-                            search_URL = search_URLbegining + _albumInfo._customSearch;
+                            search_URL = search_URLbegining + Uri.EscapeDataString(_albumInfo._customSearch);
                     }
 
 
@@ -625,17 +637,6 @@ namespace iAutoArtwork
                 break;
             }
             iCom.progressSetText(_iTunesLabelText, "Status: Ready", Color.Green);
-
-            // When no handler is attached, SearchDone is null and the call throws. The empty catch
-            // turns that into a no-op.
-            try
-            {
-                // Invoke Event Handler (optional)
-                SearchDone();
-            }
-            catch
-            {
-            }
         }
 
         private static int getSizeFromString(String size)

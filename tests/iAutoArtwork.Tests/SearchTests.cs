@@ -17,7 +17,17 @@ namespace iAutoArtwork.Tests {
         [Fact]
         public void ArtSearchListsOwnArtworkFetcherCoverAndWebResultsRankedAndNumbered() {
             using (MainWindow w = new MainWindow().BySong()) {
-                w.SelectTrack("Morning Tide");
+                string whenDone = null;
+                googleSearch.SearchDoneCallback done = () => whenDone = googleSearch.isDone() + " " + w.Images.Items[0].Text;
+                googleSearch.SearchDone += done;
+                try {
+                    w.SelectTrack("Morning Tide");
+                    Ui.WaitFor(() => whenDone != null);
+                } finally {
+                    googleSearch.SearchDone -= done;
+                }
+                // SearchDone is raised once the results are ranked and numbered.
+                Assert.Equal("True 1", whenDone);
 
                 string[] sources = w.Rows(w.Images, 1);
                 string[] sizes = w.Rows(w.Images, 2);
@@ -64,6 +74,23 @@ namespace iAutoArtwork.Tests {
                 Assert.Equal("images.google.com", w.Rows(w.Images, 1)[0]);
                 w.AssertImageIs(cover, 0);
             }
+        }
+
+        [Fact]
+        public void ANameWithAnAmpersandIsSearchedWhole() {
+            string cover = Path.Combine(TestEnv.Work, "web", "Unheard Night Day.png");
+            using (MainWindow w = new MainWindow(() => {
+                File.WriteAllText(TestEnv.Library, File.ReadAllText(TestEnv.Library).Replace("Empty Rooms", "Night & Day"));
+                File.Copy(Path.Combine(TestEnv.Work, "web", "Static Bloom Paper Moon.png"), cover, true);
+            }).BySong()) {
+                w.SelectTrack("Quiet Room");
+                // Each looser query finds it again, and only it.
+                Assert.All(w.Rows(w.Images, 1), s => Assert.Equal("images.google.com", s));
+                for (int row = 0; row < w.Images.Items.Count; row++) {
+                    w.AssertImageIs("Unheard Night Day.png", row);
+                }
+            }
+            File.Delete(cover);
         }
 
         [Fact]
