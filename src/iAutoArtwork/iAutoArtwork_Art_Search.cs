@@ -107,6 +107,10 @@ namespace iAutoArtwork
         /// Path of the temp file written by copy. Null means there is nothing to paste.
         /// </summary>
         private string _copyImageLocation;
+        /// <summary>
+        /// The image of the running transfer, shown in its new iTunes artwork row when it is done.
+        /// </summary>
+        private Bitmap _transferImage;
         private bool onlyOnce = true;
         /// <summary>
         /// Time of the last licence failure, used to throttle the warning box.
@@ -1314,10 +1318,7 @@ namespace iAutoArtwork
 
                     // Toolbar button 0 is copy, and it needs existing artwork. Button 1 is paste,
                     // and it needs an image copied earlier.
-                    if (((NodeInfo)listView_trackDisplay.SelectedItems[0].Tag)._trackInfo.Artwork.Count > 0)
-                    {
-                        toolBar.Buttons[0].Enabled = true;
-                    }
+                    toolBar.Buttons[0].Enabled = (((NodeInfo)listView_trackDisplay.SelectedItems[0].Tag)._trackInfo.Artwork.Count > 0);
                     toolBar.Buttons[1].Enabled = (_copyImageLocation != null);
                 }
                 else
@@ -1611,7 +1612,7 @@ namespace iAutoArtwork
                 {
                     // Removes existing artwork rows from the top, matching the preference that the
                     // transfer also deletes old artwork.
-                    for (int i = 0; i < listView_imageDisplay.Items.Count; i++)
+                    for (int i = listView_imageDisplay.Items.Count; i > 0; i--)
                     {
                         if (listView_imageDisplay.Items[0].SubItems[1].Text.StartsWith("iTunes Track Artwork #"))
                         {
@@ -1624,6 +1625,7 @@ namespace iAutoArtwork
 
                 // The same index convention as the delete applies here: library and playlist are
                 // one lower than the cache indexes.
+                _transferImage = image;
                 iCom.startImageTransfer(image, totalInfo2.libIndex - 1, totalInfo2.playlistIndex - 1, ((NodeInfo)listView_trackDisplay.SelectedItems[0].Tag)._firstSongIndex, radioButton_ByAlbum.Checked, globals._prefsGet_DeleteArtIfContains(), _useItunesForSelections.Checked);
                 changeControlState(false);
             }
@@ -1651,7 +1653,7 @@ namespace iAutoArtwork
 			googleSearch.iImage source = new googleSearch.iImage();
 			source._albumInfo = (NodeInfo)listView_trackDisplay.SelectedItems[0].Tag;
 			source._item = item;
-			source.bmp = ((googleSearch.iImage)listView_imageDisplay.SelectedItems[0].Tag).bmp;
+			source.bmp = _transferImage;
             source.source = String.Format("iTunes Track Artwork #{0}", ct2 + 1);
 			item.Tag = source;
 			item.SubItems.Add(source.source);
@@ -2344,11 +2346,11 @@ namespace iAutoArtwork
         private string[] getFileNames(DragEventArgs e)
         {
             string[] myfiles = null;
-            // HTML is preferred over plain text, and text over a file list. The method returns
-            // null when none of them is present.
+            // HTML is preferred over plain text, and text over a file list. From HTML the address
+            // of the first image is taken. The method returns null when none of them is present.
             if (e.Data.GetDataPresent(DataFormats.Html))
             {
-                myfiles = new string[] { (string)e.Data.GetData(DataFormats.Html) };
+                myfiles = new string[] { System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match((string)e.Data.GetData(DataFormats.Html), "<img[^>]*\\ssrc=\"([^\"]*)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value) };
             }
             else if (e.Data.GetDataPresent(DataFormats.Text))
             {
@@ -2385,6 +2387,7 @@ namespace iAutoArtwork
                     Bitmap bmp = new Bitmap(tmpFile);
                     info.bmp = new Bitmap(bmp);
                     bmp.Dispose();
+                    System.IO.File.Delete(tmpFile);
                 }
                 else
                 {

@@ -167,7 +167,15 @@ namespace iAutoArtwork.Tests {
 
                 Ui.Call(w.Form, "listView_imageDisplay_DragDrop", w.Images, drag(new DataObject(DataFormats.FileDrop, new[] { file })));
                 Ui.Call(w.Form, "listView_imageDisplay_DragDrop", w.Images, drag(new DataObject(DataFormats.Text, "http://images.google.com/img/Copper%20Kings%20Night%20Shift.png")));
-                Assert.Equal(new[] { "No images found.", "User Dropped Image", "User Dropped Image" }, w.Rows(w.Images, 1));
+                // A browser gives the image as an HTML fragment, with its page's text beside it.
+                DataObject fromBrowser = new DataObject(DataFormats.Text, "Summer Road");
+                fromBrowser.SetData(DataFormats.Html, "Version:0.9\r\n<html><body><!--StartFragment--><img alt=\"cover\" src=\"http://images.google.com/img/Static%20Bloom%20Paper%20Moon.png\"><!--EndFragment--></body></html>");
+                DragEventArgs browserEnter = drag(fromBrowser);
+                Ui.Call(w.Form, "listView_imageDisplay_DragEnter", w.Images, browserEnter);
+                Assert.Equal(DragDropEffects.Link, browserEnter.Effect);
+                Ui.Call(w.Form, "listView_imageDisplay_DragDrop", w.Images, drag(fromBrowser));
+                Assert.Equal(new[] { "No images found.", "User Dropped Image", "User Dropped Image", "User Dropped Image" }, w.Rows(w.Images, 1));
+                w.AssertImageIs("Static Bloom Paper Moon.png", 3);
                 Assert.Equal("160 X 160", w.Rows(w.Images, 2)[2]);
                 Assert.Equal(9999, ((googleSearch.iImage)w.Images.Items[2].Tag).priority);
             }
