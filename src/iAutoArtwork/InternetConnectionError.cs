@@ -58,7 +58,7 @@ namespace iAutoArtwork {
             if (QuabeVex.registry.getValue("userName") != null) {
                 textBox_username.Text = QuabeVex.registry.getValue("userName").ToString();
                 checkBox_authentication.Checked = true;
-                textBox_password.Focus();
+                ActiveControl = textBox_password;
             }
         }
 

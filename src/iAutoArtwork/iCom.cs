@@ -115,14 +115,16 @@ namespace iAutoArtwork
         /// </summary>
         public static void aboutImageThread()
         {
-            if (_imageTransferThread != null)
+            // Read once: the worker clears the field itself when it ends.
+            Thread transferThread = _imageTransferThread;
+            if (transferThread != null)
             {
                 // A suspended thread cannot be aborted normally, so it is only dropped from the
                 // field, not aborted.
-                if (_imageTransferThread.ThreadState != System.Threading.ThreadState.Suspended)
+                if (transferThread.ThreadState != System.Threading.ThreadState.Suspended)
                 {
-                    _imageTransferThread.Abort();
-                    while (_imageTransferThread.ThreadState == ThreadState.AbortRequested) { }
+                    transferThread.Abort();
+                    while (transferThread.ThreadState == ThreadState.AbortRequested) { }
                 }
 
                 _imageTransferThread = null;
@@ -150,7 +152,8 @@ namespace iAutoArtwork
             aboutImageThread();
 
             // Copy is taken before the thread starts so the worker never touches the caller's
-            // bitmap.
+            // bitmap. The last transfer's copy is released first when that transfer had ended.
+            if (_image != null) _image.Dispose();
             _image = new Bitmap(bmp);
             _sourceIndexForImage = sourceIndex;
             _playlistIndexForImage = playlistIndex;
@@ -251,9 +254,7 @@ namespace iAutoArtwork
                         }
                         else
                         {
-                            // The error message reads the name from the source/playlist path even
-                            // in selection mode.
-                            String err = String.Format("The track '{0}' failed to accept the image.  " + addImageError, itunesApp.Sources[_sourceIndexForImage + 1].Playlists[_playlistIndexForImage + 1].Tracks[_trackIndex].Name);
+                            String err = String.Format("The track '{0}' failed to accept the image.  " + addImageError, current_itTrack.Name);
                             showErrorDialog(err);
                             progressSetText(_iTunesLabelText, "Status: Transfering Art-> " + current_itTrack.Name + " [FAILED]", Color.Red);
                         }
@@ -278,7 +279,7 @@ namespace iAutoArtwork
                 }
                 else
                 {
-                    String err = String.Format("The track '{0}' failed to accept the image.  " + addImageError, itunesApp.Sources[_sourceIndexForImage + 1].Playlists[_playlistIndexForImage + 1].Tracks[_trackIndex].Name);
+                    String err = String.Format("The track '{0}' failed to accept the image.  " + addImageError, current_itTrack.Name);
                     showErrorDialog(err);
                     progressSetText(_iTunesLabelText, "Status: Transfering Art-> " + current_itTrack.Name + " [FAILED]", Color.Red);
                 }
@@ -512,7 +513,7 @@ namespace iAutoArtwork
                             else
                             {
                                 // Track has no image to delete
-                                progressSetText(_iTunesLabelText, "Status: No image to delete: " + itunesApp.Sources[_imageDelete_sourceIndex + 1].Playlists[_imageDelete_playlistIndex + 1].Tracks[_imageDelete_trackIndex].Name, Color.Orange);
+                                progressSetText(_iTunesLabelText, "Status: No image to delete: " + itTrack.Name, Color.Orange);
                             }
                         }
 

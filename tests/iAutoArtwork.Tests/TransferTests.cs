@@ -83,6 +83,14 @@ namespace iAutoArtwork.Tests {
 
                 Assert.Contains("The track 'Open Road Theme' failed to accept the image.", dialogs.All);
                 Assert.Contains("Status: Transfering Art-> Open Road Theme [FAILED]", w.StatusText);
+
+                // The same failure on a track selected within iTunes names that track.
+                File.WriteAllText(Path.Combine(TestEnv.Work, "artwork", "t2"), "not a folder");
+                Ui.Get<CheckBox>(w.Form, "_useItunesForSelections").Checked = true;
+                w.WaitForTracks();
+                w.SelectTrack("Low Water");
+                transfer(w);
+                Assert.Contains("The track 'Low Water' failed to accept the image.", dialogs.All);
             }
         }
 
