@@ -1511,9 +1511,9 @@ namespace iAutoArtwork
 				
                 changeControlState(false);
 				// Library and playlist indexes are passed one lower than the values used for
-				// _trackCache. The artwork position is the row index plus one, because existing
-				// iTunes artwork rows sit at the top of the list.
-				iCom.startImageDelete(totalInfo.libIndex-1, totalInfo.playlistIndex-1, ((NodeInfo)listView_trackDisplay.SelectedItems[0].Tag)._firstSongIndex, radioButton_ByAlbum.Checked, listView_imageDisplay.SelectedItems[0].Index+1, _useItunesForSelections.Checked);
+				// _trackCache. The artwork number is the one in the row's source, "iTunes Track
+				// Artwork #N".
+				iCom.startImageDelete(totalInfo.libIndex-1, totalInfo.playlistIndex-1, ((NodeInfo)listView_trackDisplay.SelectedItems[0].Tag)._firstSongIndex, radioButton_ByAlbum.Checked, int.Parse(((googleSearch.iImage)listView_imageDisplay.SelectedItems[0].Tag).source.Split('#')[1]), _useItunesForSelections.Checked);
             }
 		}
 
@@ -1527,6 +1527,18 @@ namespace iAutoArtwork
 				return;
 			}
             iCom.ImageDeleteCompleted -= new iCom.ImageDeleteCompletedCallback(iCom_ImageDeleteCompleted);
+            // The artwork after the deleted one moves up a number in iTunes, and so do their rows.
+            int deleted = int.Parse(((googleSearch.iImage)listView_imageDisplay.SelectedItems[0].Tag).source.Split('#')[1]);
+            foreach (ListViewItem row in listView_imageDisplay.Items)
+            {
+                googleSearch.iImage artwork = row.Tag == null ? new googleSearch.iImage() : (googleSearch.iImage)row.Tag;
+                if (artwork.source != null && artwork.source.StartsWith("iTunes Track Artwork #") && int.Parse(artwork.source.Split('#')[1]) > deleted)
+                {
+                    artwork.source = "iTunes Track Artwork #" + (int.Parse(artwork.source.Split('#')[1]) - 1);
+                    row.SubItems[1].Text = artwork.source;
+                    row.Tag = artwork;
+                }
+            }
             listView_imageDisplay.Items.Remove(listView_imageDisplay.SelectedItems[0]);
             if (listView_imageDisplay.Items.Count > 0)
             {

@@ -392,8 +392,7 @@ namespace iAutoArtwork
             _imageDelete_playlistIndex = playlistIndex;
             _imageDelete_trackIndex = trackIndex;
             _imageDelete_isByAlbumx = isByAlbum;
-            // -1 means delete all artwork. Any other value deletes only the first artwork, and the
-            // number is used only in the status text.
+            // -1 means delete all artwork. Any other value is the number of the artwork to delete.
             _imageDelete_imageIndex = imageIndex;
             _imageDelete_isSelected = imageDelete_isSelected;
 
@@ -501,14 +500,12 @@ namespace iAutoArtwork
                         else
                         {
                             // if all images are not already deleted
-                            if (itTrack.Artwork.Count >= 1) 
+                            if (itTrack.Artwork.Count >= _imageDelete_imageIndex) 
                             {
                                 // write progress of deletion
                                 progressSetText(_iTunesLabelText, "Status: Deleting Image # " + _imageDelete_imageIndex.ToString() + ": " + itTrack.Name, Color.SteelBlue);
 
-                                // Only the first artwork is removed, whatever
-                                // _imageDelete_imageIndex holds.
-                                itTrack.Artwork[1].Delete();
+                                itTrack.Artwork[_imageDelete_imageIndex].Delete();
                             }
                             else
                             {
@@ -539,12 +536,12 @@ namespace iAutoArtwork
                     else
                     {
                         // if all images are not already deleted
-                        if (itTrack.Artwork.Count >= 1) 
+                        if (itTrack.Artwork.Count >= _imageDelete_imageIndex) 
                         {
                             // write progress of deletion
                             progressSetText(_iTunesLabelText, "Status: Deleting Image # " + _imageDelete_imageIndex.ToString() + ": " + itTrack.Name, Color.SteelBlue);
 
-                            itTrack.Artwork[1].Delete();
+                            itTrack.Artwork[_imageDelete_imageIndex].Delete();
                         }
 
                         else

@@ -121,6 +121,20 @@ namespace iAutoArtwork.Tests {
                 Assert.Empty(TestEnv.Artwork("t1"));
                 Assert.DoesNotContain("iTunes Track Artwork #1", w.Rows(w.Images, 1));
             }
+            // Of a track's three artworks, the selected one is deleted, and the last then answers
+            // to number 2, as in iTunes.
+            using (MainWindow w = new MainWindow(() => {
+                File.Copy(Path.Combine(TestEnv.Work, "web", "Static Bloom Paper Moon.png"), Path.Combine(TestEnv.Work, "artwork", "t1", "2.png"));
+                File.Copy(Path.Combine(TestEnv.Work, "web", "Copper Kings Night Shift.png"), Path.Combine(TestEnv.Work, "artwork", "t1", "3.png"));
+            }).BySong()) {
+                w.SelectTrack("Morning Tide");
+                foreach (string left in new[] { "1.png 3.png", "1.png" }) {
+                    w.SelectImage("iTunes Track Artwork #2");
+                    Ui.Click(w.Form, "button_DeleteImage_Click");
+                    Ui.WaitFor(() => w.Tracks.Enabled);
+                    Assert.Equal(left, string.Join(" ", TestEnv.Artwork("t1").Select(Path.GetFileName).OrderBy(f => f)));
+                }
+            }
             using (MainWindow w = new MainWindow()) {
                 TestEnv.Copy(Path.Combine(TestEnv.Work, "artwork", "t1"), Path.Combine(TestEnv.Work, "artwork", "t2"));
                 TestEnv.Copy(Path.Combine(TestEnv.Work, "artwork", "t1"), Path.Combine(TestEnv.Work, "artwork", "t3"));
