@@ -1531,9 +1531,9 @@ namespace iAutoArtwork
             int deleted = int.Parse(((googleSearch.iImage)listView_imageDisplay.SelectedItems[0].Tag).source.Split('#')[1]);
             foreach (ListViewItem row in listView_imageDisplay.Items)
             {
-                googleSearch.iImage artwork = row.Tag == null ? new googleSearch.iImage() : (googleSearch.iImage)row.Tag;
-                if (artwork.source != null && artwork.source.StartsWith("iTunes Track Artwork #") && int.Parse(artwork.source.Split('#')[1]) > deleted)
+                if (row.SubItems[1].Text.StartsWith("iTunes Track Artwork #") && int.Parse(row.SubItems[1].Text.Split('#')[1]) > deleted)
                 {
+                    googleSearch.iImage artwork = (googleSearch.iImage)row.Tag;
                     artwork.source = "iTunes Track Artwork #" + (int.Parse(artwork.source.Split('#')[1]) - 1);
                     row.SubItems[1].Text = artwork.source;
                     row.Tag = artwork;
